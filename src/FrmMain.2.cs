@@ -250,7 +250,7 @@ namespace TorvaLio
                                 uint inttime = Convert.ToUInt32(CurrentPLCValue[varName].ToString());
                                 ByteArray byteArray = new ByteArray();
                                 byteArray.Add(BitConverter.GetBytes(inttime));
-                                tshow.VarValue = BitConverter.ToUInt32(Get32ByteArray(byteArray.array, 0, DataFormat.DCBA), 0).ToString();
+                                tshow.VarValue = BitConverter.ToUInt32(Get32ByteArray(byteArray.array, 0, DataFormat.DataFormatDCBA), 0).ToString();
                             }
                         }
                         else
@@ -664,6 +664,7 @@ namespace TorvaLio
                 // The null-conditional call allows disconnecting when no ModbusRtu instance was
                 // ever created.
                 modbus.modrtu?.DisConn();
+                ConnectState = false;
                 btn_Connect.Image = Resources.poweron;
                 btn_Connect.Text = Program.myLang == Language.Chinese ? "建立连接" : "Connect";
             }

@@ -1206,6 +1206,20 @@ namespace TorvaLio
             }
             return ret;
         }
+
+        private List<int> GetMin(List<float> res, ref float min)//从列表中获取最小值
+        {
+            List<int> ret = new List<int>();
+            min = res.Min();
+            for (int i = 0; i < res.Count; i++)
+            {
+                if (res[i] == min)
+                {
+                    ret.Add(i + 1);
+                }
+            }
+            return ret;
+        }
         #endregion
     }
 }

@@ -1,5 +1,5 @@
-using WeldeNixDAL;
-using WeldeNixModels;
+using BMSBatteryDAL;
+using BMSBatteryModels;
 using SeeSharpTools.JY.GUI;
 using System;
 using System.Collections.Generic;

@@ -12,14 +12,11 @@ using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.Util;
-using TorvaLio.UserControls;
 using System.Timers;
 using BMSBatteryModels;
 using BMSBatteryDAL;
-using BMSBatteryUserControls;
 using Microsoft.Win32;
 using System.Management;
-using TorvaLio.DAL;
 
 namespace TorvaLio
 {
@@ -559,7 +556,7 @@ namespace TorvaLio
             ByteArray ba = new ByteArray();
             ba.Add(BitConverter.GetBytes(mac1));
             ba.Add(BitConverter.GetBytes(mac2));
-            string deviceid = BitConverter.ToUInt32(Get32ByteArray(ba.array, 0, DataFormat.DCBA), 0).ToString();
+            string deviceid = BitConverter.ToUInt32(Get32ByteArray(ba.array, 0, DataFormat.DataFormatDCBA), 0).ToString();
             string bluetoothcode = string.Empty;
             if (CurrentPLCValue.ContainsKey("BlueTooth"))
             {
