@@ -22,11 +22,13 @@ namespace TorvaLio.Tests
 
         static Ui()
         {
+            // The thread must not touch this class's statics while this constructor runs.
             var ready = new ManualResetEvent(false);
+            Control control = null;
             var thread = new Thread(() =>
             {
-                marshal = new Control();
-                var handle = marshal.Handle;
+                control = new Control();
+                var handle = control.Handle;
                 ready.Set();
                 Application.Run();
             });
@@ -34,6 +36,7 @@ namespace TorvaLio.Tests
             thread.IsBackground = true;
             thread.Start();
             ready.WaitOne();
+            marshal = control;
         }
 
         public static T Run<T>(Func<T> f) => (T)marshal.Invoke(f);
@@ -139,7 +142,7 @@ namespace TorvaLio.Tests
 
         public void Dispose()
         {
-            Process.Start("kill", "-TERM -" + process.Id).WaitForExit();
+            Process.Start(new ProcessStartInfo("kill", "-s TERM -- -" + process.Id) { UseShellExecute = false }).WaitForExit();
             process.WaitForExit(5000);
         }
 

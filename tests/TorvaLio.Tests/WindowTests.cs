@@ -30,7 +30,7 @@ namespace TorvaLio.Tests
                 Assert.Equal(Enum.GetNames(typeof(PageName)), Ui.Run(() => tab.TabPages.Cast<TabPage>().Select(p => p.Name).ToArray()));
                 Assert.Equal("tp_数据监控", Ui.Run(() => tab.SelectedTab.Name));
                 Assert.Equal("Connect", Ui.Run(() => w.Get<Button>("btn_Connect").Text));
-                Assert.Equal(Language.English, Program.myLang);
+                Assert.Equal(Language.English, typeof(FrmMain).Assembly.GetType("TorvaLio.Program").GetField("myLang").GetValue(null));
             }
             SaveLanguage("中文");
         }
@@ -96,6 +96,7 @@ namespace TorvaLio.Tests
                 Assert.Equal("建立连接", Ui.Run(() => w.Get<Button>("btn_Connect").Text));
                 Assert.False(w.Get<bool>("ConnectState"));
                 Ui.WaitFor(() => w.Get<ToolStripStatusLabel>("lbl_ConnectState").Text == "未连接");
+                w.Show("tp_常规设置");
                 Ui.Run(() => w.Get<Button>("btn_Mode2").PerformClick());
                 Assert.Equal("设备未连接！", Ui.Message());
             }
