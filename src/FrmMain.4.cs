@@ -246,9 +246,10 @@ namespace TorvaLio
                     //电流
                     if (float.TryParse(CurrentPLCValue["电池总电流"].ToString(), out CImmediateS))
                     {
-                        // Current is charted and stored as a magnitude, so charge and discharge
-                        // plot the same way and fit the 0–120 axis.
-                        CImmediateS = Math.Abs(CImmediateS);
+                        // The register holds 10000 − A×10, as lbl_State reads it. Current is
+                        // charted and stored as a magnitude in A, so charge and discharge plot the
+                        // same way and fit the 0–120 axis.
+                        CImmediateS = Math.Abs((10000 - CImmediateS) * 0.1f);
                         values.Add(CImmediateS);
                         lbl_Current.Text = CImmediateS.ToString();
                     }

@@ -91,6 +91,34 @@ namespace TorvaLio.Tests
             });
         }
 
+        /// <summary>Types a path into the open file dialog and accepts it.</summary>
+        public static void AnswerFile(string path)
+        {
+            var dialog = WaitForm<Form>(f => f.GetType().FullName.Contains("CommonDialog"));
+            Run(() =>
+            {
+                dialog.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                dialog.Controls.OfType<Button>().Single(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+            });
+        }
+
+        /// <summary>Types the password into the open password box and presses OK, or presses Cancel when null.</summary>
+        public static void AnswerPassword(string password)
+        {
+            var box = WaitForm<FrmPasswordVerify>();
+            Run(() =>
+            {
+                Get<TextBox>(box, "txt_Pwd").Text = password ?? "";
+                Get<Button>(box, password == null ? "btn_Cancel" : "btn_OK").PerformClick();
+            });
+        }
+
+        /// <summary>Raises a control's protected On… event method, as a mouse action would.</summary>
+        public static void Raise(Control control, string method, EventArgs args)
+        {
+            typeof(Control).GetMethod(method, All).Invoke(control, new object[] { args });
+        }
+
         const BindingFlags All = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
         /// <summary>A private field or property of a form, by reflection.</summary>
@@ -198,6 +226,13 @@ namespace TorvaLio.Tests
             });
             Ui.WaitFor(() => Get<bool>("ConnectState") && Value("电池总电压") != null);
         }
+
+        public string Text(string control) => Ui.Run(() => Get<Control>(control).Text);
+
+        public void Type(string control, string text) => Ui.Run(() => Get<Control>(control).Text = text);
+
+        /// <summary>Clicks a button without waiting, so a dialog it opens can be answered.</summary>
+        public void Click(string button) => Ui.Post(() => Get<Button>(button).PerformClick());
 
         public void Show(string page)
         {
