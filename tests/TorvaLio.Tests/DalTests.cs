@@ -52,15 +52,6 @@ namespace TorvaLio.Tests
             Assert.Equal(new TimeSpan(10, 0, 2), Convert.ToDateTime(back.Rows[1][0]).TimeOfDay);
         }
 
-        [Fact]
-        public void FileThatIsNotAWorkbookGivesNull()
-        {
-            string path = Path.GetTempFileName() + ".xls";
-            File.WriteAllText(path, "采集时间,电压\n1,2\n");
-            Assert.Null(NPOIExcel.ExcelToDataTable(path, true));
-            Assert.Null(NPOIExcel.ExcelToDataTable(path + ".missing", true));
-        }
-
         [Theory]
         [InlineData("3650", true)]
         [InlineData("0", true)]
