@@ -22,7 +22,7 @@ namespace TorvaLio.Tests
         static List<double> Points(Window w, int series)
         {
             var all = w.Get<StripChartX>("MainChart").Series[series];
-            return Ui.Run(() => ((List<double>)all.GetType().GetField("Values", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(all)).ToList());
+            return Ui.Run(() => Ui.Get<List<double>>(all, "Values").ToList());
         }
 
         static void FillBatch(Window w, string password = "123456")

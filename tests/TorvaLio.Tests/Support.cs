@@ -132,11 +132,6 @@ namespace TorvaLio.Tests
         {
             target.GetType().GetField(name, All).SetValue(target, value);
         }
-
-        public static object Call(object target, string name, params object[] args)
-        {
-            return target.GetType().GetMethod(name, All).Invoke(target, args);
-        }
     }
 
     /// <summary>
