@@ -37,6 +37,7 @@ namespace TorvaLio
                     pictureBox1.Visible = pictureBox2.Visible = pictureBox3.Visible = pictureBox4.Visible = pictureBox5.Visible = pictureBox6.Visible = pictureBox7.Visible = pictureBox8.Visible = pictureBox9.Visible = pictureBox10.Visible = pictureBox11.Visible = pictureBox12.Visible = pictureBox13.Visible = pictureBox14.Visible = pictureBox15.Visible = pictureBox16.Visible = false;
                 }
             }));
+            DownProcess = 0;
 
             //批量下载时充电保护电压
             if (CurrentPLCVariable.ContainsKey("充电保护电压"))
@@ -535,6 +536,7 @@ namespace TorvaLio
                 // result is not checked.
                 modbus.modrtu.PreSetSingleReg(SlaveId, 0xe1, Convert.ToInt16(1));
             }));
+            DownProcess = Down_progress.Maximum;
             //数据回读
             GetGroupValue(modbus.ModbusRTUGroupList[1], modbus);
             GetGroupValue(modbus.ModbusRTUGroupList[2], modbus);

@@ -7,7 +7,7 @@ using BMSBatteryModels;
 namespace TorvaLio
 {
     /// <summary>
-    /// 密码验证：六位数字密码交设备校验，通过才返回 OK
+    /// 密码验证：六位数字密码交设备校验，通过才返回 OK；密码错误时提示并留在本框重试，取消才关闭
     /// </summary>
     public class FrmPasswordVerify : Form
     {
@@ -58,8 +58,13 @@ namespace TorvaLio
                     ok = false;
                 }
             }
-            DialogResult = ok ? DialogResult.OK : DialogResult.Cancel;
-            Close();
+            if (!ok)
+            {
+                bool cn = Program.myLang == Language.Chinese;
+                new FrmMsgWithoutAck(cn ? "密码错误" : "Password error", Text).Show();
+                return;
+            }
+            DialogResult = DialogResult.OK;
         }
     }
 }

@@ -36,11 +36,11 @@ namespace BMSBatteryModels
         public float SetLimitMax { get; set; }
         public float SetLimitMin { get; set; }
 
-        /// <summary>上次的值，用于判断报警的触发与消除</summary>
+        /// <summary>上次的值，用于判断报警的触发与消除；低限缓存从最大值开始，首次读数已低于低限也会触发</summary>
         public float HiHiCacheValue { get; set; }
         public float HighCacheValue { get; set; }
-        public float LowCacheValue { get; set; }
-        public float LoLoCacheValue { get; set; }
+        public float LowCacheValue { get; set; } = float.MaxValue;
+        public float LoLoCacheValue { get; set; } = float.MaxValue;
         public bool DiscreteCacheValue { get; set; }
     }
 }

@@ -105,6 +105,7 @@ namespace TorvaLio.Tests
                 });
                 w.Click("btn_DownLoad");
                 Ui.WaitFor(() => w.Text("lbl_BTPrint") == "BT1048100" + "2000A", 20);
+                Ui.WaitFor(() => w.Get<ProgressBar>("Down_progress").Value == 100);
                 Ui.Run(() =>
                 {
                     Assert.All(Enumerable.Range(1, 16), i => Assert.True(w.Get<PictureBox>("pictureBox" + i).Visible));
@@ -254,7 +255,8 @@ namespace TorvaLio.Tests
                 w.Show("tp_常规设置");
                 w.Click("btn_ClearRecord");
                 Ui.AnswerPassword("000000");
-                w.Click("btn_ClearRecord");
+                Assert.Equal("密码错误", Ui.Message());
+                Assert.True(Ui.WaitForm<FrmPasswordVerify>().Visible);
                 Ui.AnswerPassword(null);
                 Poll(w, "电池使用循环次数", 128, "tp_常规设置");
                 Assert.False(w.Get<bool>("PwdHasVerified"));

@@ -204,11 +204,14 @@ namespace TorvaLio.Tests
         [Fact]
         public void AnalogAlarmTriggersAboveHighAndBelowLowAndClears()
         {
-            using (var board = new Board())
+            using (var board = new Board(extraLines: "100 4300"))
             using (var w = new Window())
             {
                 w.Show("tp_报警信息");
                 w.Connect(board);
+                Ui.WaitFor(() => w.Get<Label>("lbl_Alarm").Text == "总电压过低");
+                Assert.True(w.Modbus.modrtu.PreSetSingleReg(1, 100, 5280));
+                Ui.WaitFor(() => w.Get<Label>("lbl_Alarm").Text == "");
                 Assert.True(w.Modbus.modrtu.PreSetSingleReg(1, 100, 5850));
                 Ui.WaitFor(() => w.Get<Label>("lbl_Alarm").Text == "总电压过高");
                 Assert.True(w.Modbus.modrtu.PreSetSingleReg(1, 100, 5840));
