@@ -203,8 +203,9 @@ namespace TorvaLio
                                         }
                                         // The power board and balance board temperatures are added
                                         // after the cell temperatures, so they take part in the
-                                        // max/min values. Their position at the end of the list
-                                        // matters for the text loop below.
+                                        // max/min values. The text below shows the cell
+                                        // temperatures alone.
+                                        int celltempcount = envtemp.Count;
                                         if (CurrentPLCValue.ContainsKey("功率板温度"))
                                         {
                                             float temval = 0;
@@ -221,15 +222,17 @@ namespace TorvaLio
                                                 envtemp.Add(temval);
                                             }
                                         }
-                                        float maxtempvalue = envtemp.Max();
-                                        float mintempvalue = envtemp.Min();
-                                        ts_TempMax.VarValue = maxtempvalue.ToString();
-                                        ts_TempMin.VarValue = mintempvalue.ToString();
+                                        // Until a temperature has been read, the max/min values are
+                                        // left as they are.
+                                        if (envtemp.Count > 0)
+                                        {
+                                            float maxtempvalue = envtemp.Max();
+                                            float mintempvalue = envtemp.Min();
+                                            ts_TempMax.VarValue = maxtempvalue.ToString();
+                                            ts_TempMin.VarValue = mintempvalue.ToString();
+                                        }
                                         string strtemp = string.Empty;
-                                        // The loop stops two entries short of the end, so the two
-                                        // board temperatures appended last are left out of the
-                                        // cell temperature text when both were read.
-                                        for (int i = 0; i < envtemp.Count-2; i++)
+                                        for (int i = 0; i < celltempcount; i++)
                                         {
                                             strtemp += envtemp[i].ToString() + "℃   ";
                                         }
@@ -438,8 +441,9 @@ namespace TorvaLio
                 XmlNodeList nodes1 = xnroot.ChildNodes;
                 foreach (XmlNode node1 in nodes1)
                 {
-                    // Non-element children such as comments give null here.
+                    // Non-element children such as comments give null here and are skipped.
                     XmlElement element1 = node1 as XmlElement;
+                    if (element1 == null) continue;
                     XmlNodeList nodes2 = element1.ChildNodes;
                     foreach (XmlNode node2 in nodes2)
                     {

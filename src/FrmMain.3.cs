@@ -569,7 +569,7 @@ namespace TorvaLio
                             }
                         }
                     }
-                    return true;
+                    return ret != null;
                 }
             }
             return false;

@@ -171,7 +171,9 @@ namespace TorvaLio
                 if (openFileDialog.ShowDialog() == DialogResult.OK)
                 {
                     System.Data.DataTable dt = NPOIExcel.ExcelToDataTable(openFileDialog.FileName, true);
-                    if (dt != null)
+                    // A table without the three columns, or with a time cell that is not a time,
+                    // is reported as a failed import.
+                    if (dt != null && dt.Columns.Count >= 3 && dt.Rows.Cast<System.Data.DataRow>().All(row => DateTime.TryParse(Convert.ToString(row[0]), out _)))
                     {
                         int rowCou = dt.Rows.Count;
 
@@ -200,8 +202,6 @@ namespace TorvaLio
                                     }
                                 }
                             }
-                            // Unlike the value cells, a time cell that cannot be converted is not
-                            // caught and aborts the import.
                             dateTimes[i] = Convert.ToDateTime(dt.Rows[i][0]);
                         }
                         MainChart.XDataType = StripChartX.XAxisDataType.TimeStamp;
@@ -259,12 +259,12 @@ namespace TorvaLio
                         values.Add(0);
                         lbl_Current.Text = "0.0";
                     }
-                    // Hours, minutes and seconds are combined, so whole days are dropped and
-                    // fractions of a second are ignored. The figure is the current reading times
+                    // Whole seconds since the start are counted, days included, and fractions of
+                    // a second are ignored. The figure is the current reading times
                     // elapsed hours, not a running sum. For example, 2 A after 1800 s gives
                     // 2*1800/3600 = 1.
                     var duration = DateTime.Now - ChartStartTime;
-                    int timesec =duration.Hours*3600+ duration.Minutes * 60 + duration.Seconds;
+                    int timesec = (int)duration.TotalSeconds;
                     lbl_Total.Text = (CImmediateS* timesec/3600F).ToString();
                 }
 
@@ -308,9 +308,13 @@ namespace TorvaLio
                     txt_actualPwd.Text = IniConfigHelper.ReadIniData("批量参数", "电池密码实际", "");
                     txt_setPwd.Text = IniConfigHelper.ReadIniData("批量参数", "电池密码设置", "");
                     dtp_Date.Text = IniConfigHelper.ReadIniData("批量参数", "机器码时间", "");
-                    // An absent or empty key yields "", and Convert.ToDecimal then throws. Every
-                    // other field simply becomes empty.
-                    num_MachineCode.Value = Convert.ToDecimal(IniConfigHelper.ReadIniData("批量参数", "机器码序号", ""));
+                    // An absent or empty key leaves the number as it is. Every other field simply
+                    // becomes empty.
+                    decimal machineCode;
+                    if (decimal.TryParse(IniConfigHelper.ReadIniData("批量参数", "机器码序号", ""), out machineCode))
+                    {
+                        num_MachineCode.Value = machineCode;
+                    }
                 }
             }
         }
@@ -440,16 +444,16 @@ namespace TorvaLio
         }
 
         /// <summary>
-        /// Accepts only exactly six characters that parse as an unsigned integer. So "123456"
-        /// passes, while "12345", "12a456" and "-12345" fail. This check guarantees every character
-        /// is a decimal digit before the caller converts them to bytes one by one.
+        /// Accepts only exactly six decimal digits. So "123456" passes, while "12345", "12a456",
+        /// "-12345" and "+12345" fail. This check guarantees every character is a decimal digit
+        /// before the caller converts them to bytes one by one.
         /// </summary>
         private bool VerifyPassword(string pwd)
         {
             if (pwd.Length != 6)
                 return false;
             ulong a = 0;
-            if (!ulong.TryParse(pwd, out a))
+            if (!ulong.TryParse(pwd, System.Globalization.NumberStyles.None, null, out a))
                 return false;
             return true;
         }

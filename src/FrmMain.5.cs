@@ -601,11 +601,8 @@ namespace TorvaLio
                 if (!File.Exists(path))
                 {
                     sw = new StreamWriter(path, false, Encoding.UTF8);
-                    // Passing Encoding.UTF8 selects the WriteLine(format, arg) overload, so the
-                    // text is treated as a composite format string. A "{" or "}" in remark, title
-                    // or data throws FormatException.
-                    if (remark != null) sw.WriteLine(remark, Encoding.UTF8);
-                    if (title != null) sw.WriteLine(string.Join(",", title), Encoding.UTF8);
+                    if (remark != null) sw.WriteLine(remark);
+                    if (title != null) sw.WriteLine(string.Join(",", title));
                 }
                 else
                 {
@@ -614,7 +611,7 @@ namespace TorvaLio
 
                 // Values are joined with commas and not quoted, so a value that contains a comma
                 // splits into extra columns.
-                sw.WriteLine(string.Join(",", dataList), Encoding.UTF8);
+                sw.WriteLine(string.Join(",", dataList));
 
                 sw.Flush();
                 sw.Close();
@@ -622,8 +619,8 @@ namespace TorvaLio
             catch (Exception ex)
             {
                 // Any failure is rethrown with only the message, and the original exception type
-                // and stack are not kept. If the failure happens after the writer is opened, it is
-                // not closed here.
+                // and stack are not kept. A writer already opened is closed first.
+                sw?.Close();
                 throw new Exception("Csv写入失败：" + ex.Message);
             }
         }

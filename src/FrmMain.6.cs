@@ -137,13 +137,14 @@ namespace TorvaLio
 
         private void cmb_Language_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // Language cannot change while connected. The combo is reset to match Program.myLang,
-            // which re-enters this handler. That nested call then shows the message a second time
-            // and resets the same index.
+            // Language cannot change while connected. The combo is reset to match Program.myLang
+            // with this handler detached, so the message is shown once.
             if (ConnectState)
             {
                 new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "请先断开连接" : "Please DisConn First", Program.myLang == Language.Chinese ? "提示" : "Tips").Show();
+                cmb_Language.SelectedIndexChanged -= cmb_Language_SelectedIndexChanged;
                 cmb_Language.SelectedIndex = (int)Program.myLang == 0 ? 0 : 1;
+                cmb_Language.SelectedIndexChanged += cmb_Language_SelectedIndexChanged;
                 return;
             }
             if (cmb_Language.SelectedIndex == 0)
@@ -355,7 +356,7 @@ namespace TorvaLio
                 }
 
                 // Both the first and the second ClearRecord call must succeed before success is
-                // reported. If the first call fails, no message is shown.
+                // reported. If either call fails, the failure is shown.
                 if (modbus.modrtu.ClearRecord())
                 {
                     Thread.Sleep(200);
@@ -367,6 +368,10 @@ namespace TorvaLio
                     {
                         new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "清除记录失败！" : " Fail", Program.myLang == Language.Chinese ? "清除记录" : "ClearRocord").Show();
                     }
+                }
+                else
+                {
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "清除记录失败！" : " Fail", Program.myLang == Language.Chinese ? "清除记录" : "ClearRocord").Show();
                 }
             }
             else

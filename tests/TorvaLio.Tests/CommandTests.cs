@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using BMSBatteryDAL;
 using BMSBatteryUserControl;
 using SeeSharpTools.JY.GUI;
 using Xunit;
@@ -38,6 +40,20 @@ namespace TorvaLio.Tests
                 w.Get<NumericUpDown>("num_MachineCode").Value = 5;
                 w.Get<DateTimePicker>("dtp_Date").Value = new DateTime(2026, 12, 13);
             });
+        }
+
+        static void SaveTable(string path, params string[][] rows)
+        {
+            var table = new DataTable();
+            foreach (string name in rows[0])
+            {
+                table.Columns.Add(name);
+            }
+            foreach (string[] row in rows.Skip(1))
+            {
+                table.Rows.Add(row);
+            }
+            Assert.True(NPOIExcel.DataTableToExcel(table, path));
         }
 
         /// <summary>Shows the data page until the program has polled the value, then the page given.</summary>
@@ -78,11 +94,16 @@ namespace TorvaLio.Tests
                 Ui.WaitFor(() => Points(w, 1).Count > 0);
                 Assert.All(Points(w, 1), v => Assert.Equal(5.0, v, 3));
 
-                string notATable = TempFile(".xls");
-                File.WriteAllText(notATable, "not a workbook");
-                Ui.Post(() => Ui.Raise(chart, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 20, 20, 0)));
-                Ui.AnswerFile(notATable);
-                Assert.Equal("导入失败，请检查文件内容", Ui.Message());
+                string[] notCharts = { TempFile(".xls"), TempFile(".xls"), TempFile(".xls") };
+                File.WriteAllText(notCharts[0], "not a workbook");
+                SaveTable(notCharts[1], new[] { "采集时间", "电压" }, new[] { "10:00:01", "52.8" });
+                SaveTable(notCharts[2], new[] { "编号", "电压", "电流" }, new[] { "A1", "52.8", "5" });
+                foreach (string file in notCharts)
+                {
+                    Ui.Post(() => Ui.Raise(chart, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 20, 20, 0)));
+                    Ui.AnswerFile(file);
+                    Assert.Equal("导入失败，请检查文件内容", Ui.Message());
+                }
             }
         }
 
@@ -179,6 +200,15 @@ namespace TorvaLio.Tests
                     Assert.Equal(5, w.Get<NumericUpDown>("num_MachineCode").Value);
                     Assert.Equal(new DateTime(2026, 12, 13), w.Get<DateTimePicker>("dtp_Date").Value.Date);
                 });
+
+                string noNumber = TempFile(".ini");
+                File.WriteAllLines(noNumber, File.ReadAllLines(path).Where(line => !line.StartsWith("机器码序号")));
+                w.Type("txt_setPwd", "");
+                var open = w.Click("btn_OpenConfig");
+                Ui.AnswerFile(noNumber);
+                Ui.End(open);
+                Assert.Equal("654321", w.Text("txt_setPwd"));
+                Assert.Equal(5, Ui.Run(() => w.Get<NumericUpDown>("num_MachineCode").Value));
             }
         }
 

@@ -44,7 +44,10 @@ namespace TorvaLio.Tests
         public static void Run(Action a) => marshal.Invoke(a);
 
         /// <summary>Starts an action on the UI thread without waiting (for handlers that open a modal dialog).</summary>
-        public static void Post(Action a) => marshal.BeginInvoke(a);
+        public static IAsyncResult Post(Action a) => marshal.BeginInvoke(a);
+
+        /// <summary>Waits for a posted action and throws what it threw.</summary>
+        public static void End(IAsyncResult posted) => marshal.EndInvoke(posted);
 
         public static void WaitFor(Func<bool> condition, int seconds = 10)
         {
@@ -227,7 +230,7 @@ namespace TorvaLio.Tests
         public void Type(string control, string text) => Ui.Run(() => Get<Control>(control).Text = text);
 
         /// <summary>Clicks a button without waiting, so a dialog it opens can be answered.</summary>
-        public void Click(string button) => Ui.Post(() => Get<Button>(button).PerformClick());
+        public IAsyncResult Click(string button) => Ui.Post(() => Get<Button>(button).PerformClick());
 
         public void Show(string page)
         {

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using BMSBatteryDAL;
 using BMSBatteryModels;
@@ -31,6 +33,11 @@ namespace TorvaLio.Tests
                 Assert.Equal("tp_数据监控", Ui.Run(() => tab.SelectedTab.Name));
                 Assert.Equal("Connect", Ui.Run(() => w.Get<Button>("btn_Connect").Text));
                 Assert.Equal(Language.English, typeof(FrmMain).Assembly.GetType("TorvaLio.Program").GetField("myLang").GetValue(null));
+
+                string table = Path.GetTempFileName();
+                File.WriteAllText(table, File.ReadAllText(Path.Combine(Board.Root, "src", "Config", "BMSBattery.xml")).Replace("<Settings>", "<Settings><!-- point table -->"));
+                Ui.Run(() => typeof(FrmMain).GetMethod("LoadXmlFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w.Form, new object[] { table }));
+                Assert.Equal(5, w.Get<List<NodeModbusRTU>>("ModbusRTUList").Single().ModbusRTUGroupList.Count);
             }
             SaveLanguage("中文");
         }
@@ -91,6 +98,8 @@ namespace TorvaLio.Tests
                 Assert.Equal("1", IniConfigHelper.ReadIniData("电压等级", "电压等级", "", Ini));
                 Assert.Equal("断开连接", Ui.Run(() => w.Get<Button>("btn_Connect").Text));
                 Ui.WaitFor(() => w.Get<ToolStripStatusLabel>("lbl_ConnectState").Text == "已连接");
+                board.Dispose();
+                Ui.WaitFor(() => w.Get<ToolStripStatusLabel>("lbl_ConnectState").Text == "未连接");
 
                 Ui.Run(() => w.Get<Button>("btn_Connect").PerformClick());
                 Assert.Equal("建立连接", Ui.Run(() => w.Get<Button>("btn_Connect").Text));
@@ -115,6 +124,18 @@ namespace TorvaLio.Tests
                 });
                 Assert.Equal("端口打开失败！", Ui.Message());
                 Assert.Equal("建立连接", Ui.Run(() => w.Get<Button>("btn_Connect").Text));
+            }
+        }
+
+        [Fact]
+        public void CsvKeepsBracesInRemarkTitleAndData()
+        {
+            using (var w = new Window())
+            {
+                string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+                w.Form.WriteToCsv(path, new List<string> { "{0}", "5" }, new List<string> { "时间{", "电压" }, "备注}");
+                w.Form.WriteToCsv(path, new List<string> { "{1}", "6" });
+                Assert.Equal(new[] { "备注}", "时间{,电压", "{0},5", "{1},6" }, File.ReadAllLines(path));
             }
         }
 
