@@ -19,8 +19,6 @@ namespace TorvaLio.Tests
     {
         static readonly string[] BatchValues = { "3600", "3350", "3750", "900", "2600", "2950", "2300", "1100", "2100", "3350", "120", "16" };
 
-        static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
-
         static List<double> Points(Window w, int series)
         {
             var all = w.Get<StripChartX>("MainChart").Series[series];
@@ -80,7 +78,7 @@ namespace TorvaLio.Tests
                 Assert.Equal("52.8", w.Text("lbl_Voltage"));
                 Assert.True(double.Parse(w.Text("lbl_Total")) > 0);
 
-                string path = TempFile(".xls");
+                string path = Ui.TempFile(".xls");
                 w.Click("btn_Start");
                 Assert.Equal("是否保存数据至文件?", Ui.Answer(true));
                 Ui.AnswerFile(path);
@@ -94,7 +92,7 @@ namespace TorvaLio.Tests
                 Ui.WaitFor(() => Points(w, 1).Count > 0);
                 Assert.All(Points(w, 1), v => Assert.Equal(5.0, v, 3));
 
-                string[] notCharts = { TempFile(".xls"), TempFile(".xls"), TempFile(".xls") };
+                string[] notCharts = { Ui.TempFile(".xls"), Ui.TempFile(".xls"), Ui.TempFile(".xls") };
                 File.WriteAllText(notCharts[0], "not a workbook");
                 SaveTable(notCharts[1], new[] { "采集时间", "电压" }, new[] { "10:00:01", "52.8" });
                 SaveTable(notCharts[2], new[] { "编号", "电压", "电流" }, new[] { "A1", "52.8", "5" });
@@ -176,7 +174,7 @@ namespace TorvaLio.Tests
             {
                 w.Show("tp_批量生产");
                 FillBatch(w);
-                string path = TempFile(".ini");
+                string path = Ui.TempFile(".ini");
                 w.Click("btn_SaveConfig");
                 Ui.AnswerFile(path);
                 Assert.Equal("参数存储成功", Ui.Message());
@@ -201,7 +199,7 @@ namespace TorvaLio.Tests
                     Assert.Equal(new DateTime(2026, 12, 13), w.Get<DateTimePicker>("dtp_Date").Value.Date);
                 });
 
-                string noNumber = TempFile(".ini");
+                string noNumber = Ui.TempFile(".ini");
                 File.WriteAllLines(noNumber, File.ReadAllLines(path).Where(line => !line.StartsWith("机器码序号")));
                 w.Type("txt_setPwd", "");
                 var open = w.Click("btn_OpenConfig");

@@ -41,7 +41,7 @@ namespace TorvaLio.Tests
             table.Columns.Add("电流", typeof(string));
             table.Rows.Add("10:00:01", 52.8f, 5f);
             table.Rows.Add("10:00:02", 52.81f, 4.9f);
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
+            string path = Ui.TempFile(extension);
 
             Assert.True(NPOIExcel.DataTableToExcel(table, path));
             DataTable back = NPOIExcel.ExcelToDataTable(path, true);

@@ -43,6 +43,9 @@ namespace TorvaLio.Tests
 
         public static void Run(Action a) => marshal.Invoke(a);
 
+        /// <summary>A path in the temp folder that no file has yet.</summary>
+        public static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
+
         /// <summary>Starts an action on the UI thread without waiting (for handlers that open a modal dialog).</summary>
         public static IAsyncResult Post(Action a) => marshal.BeginInvoke(a);
 

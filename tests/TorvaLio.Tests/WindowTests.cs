@@ -132,7 +132,7 @@ namespace TorvaLio.Tests
         {
             using (var w = new Window())
             {
-                string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+                string path = Ui.TempFile(".csv");
                 w.Form.WriteToCsv(path, new List<string> { "{0}", "5" }, new List<string> { "时间{", "电压" }, "备注}");
                 w.Form.WriteToCsv(path, new List<string> { "{1}", "6" });
                 Assert.Equal(new[] { "备注}", "时间{,电压", "{0},5", "{1},6" }, File.ReadAllLines(path));
