@@ -222,40 +222,40 @@ namespace TorvaLio
             {
                 List<double> values = new List<double>();
                 //电压
-                float VImmediateS = 0;
+                float voltage = 0;
                 // A reading missing from CurrentPLCValue adds no point to values. The table row
                 // still records 0 for it, so the chart and the saved data can disagree in that
                 // case.
                 if (CurrentPLCValue.ContainsKey("电池总电压"))
                 {
-                    if (float.TryParse(CurrentPLCValue["电池总电压"].ToString(), out VImmediateS))
+                    if (float.TryParse(CurrentPLCValue["电池总电压"].ToString(), out voltage))
                     {
-                        values.Add(VImmediateS);
-                        lbl_Voltage.Text = VImmediateS.ToString();
+                        values.Add(voltage);
+                        lbl_Voltage.Text = voltage.ToString();
                     }
                     else
                     {
-                        VImmediateS = 0;
+                        voltage = 0;
                         values.Add(0);
                         lbl_Voltage.Text = "0.0";
                     }
                 }
-                float CImmediateS = 0;
+                float current = 0;
                 if (CurrentPLCValue.ContainsKey("电池总电流"))
                 {
                     //电流
-                    if (float.TryParse(CurrentPLCValue["电池总电流"].ToString(), out CImmediateS))
+                    if (float.TryParse(CurrentPLCValue["电池总电流"].ToString(), out current))
                     {
                         // The register holds 10000 − A×10, as lbl_State reads it. Current is
                         // charted and stored as a magnitude in A, so charge and discharge plot the
                         // same way and fit the 0–120 axis.
-                        CImmediateS = Math.Abs((10000 - CImmediateS) * 0.1f);
-                        values.Add(CImmediateS);
-                        lbl_Current.Text = CImmediateS.ToString();
+                        current = Math.Abs((10000 - current) * 0.1f);
+                        values.Add(current);
+                        lbl_Current.Text = current.ToString();
                     }
                     else
                     {
-                        CImmediateS = 0;
+                        current = 0;
                         values.Add(0);
                         lbl_Current.Text = "0.0";
                     }
@@ -265,11 +265,11 @@ namespace TorvaLio
                     // 2*1800/3600 = 1.
                     var duration = DateTime.Now - ChartStartTime;
                     int timesec = (int)duration.TotalSeconds;
-                    lbl_Total.Text = (CImmediateS* timesec/3600F).ToString();
+                    lbl_Total.Text = (current* timesec/3600F).ToString();
                 }
 
                 //保存数据，生成数据表
-                ChartData.Rows.Add(DateTime.Now.ToString("HH:mm:ss"), VImmediateS, CImmediateS);
+                ChartData.Rows.Add(DateTime.Now.ToString("HH:mm:ss"), voltage, current);
 
                 //绘制图形
                 MainChart.PlotSingle(values.ToArray());
@@ -383,12 +383,12 @@ namespace TorvaLio
                 // VerifySetValue and DownLoad.
                 for (int i = 0; i < tp_批量生产.Controls.Count; i++)
                 {
-                    var T = tp_批量生产.Controls[i] as TextBox;
-                    if (T != null)
+                    var textBox = tp_批量生产.Controls[i] as TextBox;
+                    if (textBox != null)
                     {
-                        if (T.Tag != null && T.Tag.ToString().Length > 0)
+                        if (textBox.Tag != null && textBox.Tag.ToString().Length > 0)
                         {
-                            SetValue.Add(T.Text.Trim());
+                            SetValue.Add(textBox.Text.Trim());
                         }
                     }
                 }
@@ -428,11 +428,11 @@ namespace TorvaLio
                     // The download runs on a long-running task so the form stays responsive. It
                     // starts only after the format check and the device password check both pass.
                     // Any early return above means DownLoad never runs.
-                    var D = new Task(() =>
+                    var downloadTask = new Task(() =>
                     {
                         DownLoad();
                     }, TaskCreationOptions.LongRunning);
-                    D.Start();
+                    downloadTask.Start();
                 }
             }
             else

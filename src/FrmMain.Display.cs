@@ -34,13 +34,13 @@ namespace TorvaLio
             {
                 if (ctr as Label != null)
                 {
-                    Label tshow = ctr as Label;
-                    if (tshow.Tag != null && tshow.Tag.ToString().Length > 0)
+                    Label label = ctr as Label;
+                    if (label.Tag != null && label.Tag.ToString().Length > 0)
                     {
-                        string varName = tshow.Tag.ToString();
+                        string varName = label.Tag.ToString();
                         // A few labels are recognised by name and given computed content. Every
                         // other tagged label shows the raw value stored under its tag.
-                        if (tshow.Name == "lbl_State")//充放电状态
+                        if (label.Name == "lbl_State")//充放电状态
                         {
                             if (CurrentPLCValue.ContainsKey("电池总电流"))
                             {
@@ -70,13 +70,13 @@ namespace TorvaLio
                                 }
                             }
                         }
-                        else if (tshow.Name == "lbl_ZulingState")//租赁状态
+                        else if (label.Name == "lbl_ZulingState")//租赁状态
                         {
                             if (CurrentPLCValue.ContainsKey("租赁状态"))
                             {
                                 // Only a raw value of 1 means the lease is active. Any other
                                 // number is treated as stopped.
-                                bool state = Convert.ToUInt16(CurrentPLCValue["租赁状态"]) == 1 ? true : false;
+                                bool state = Convert.ToUInt16(CurrentPLCValue["租赁状态"]) == 1;
                                 if (Program.myLang == Language.Chinese)
                                 {
                                     lbl_ZulingState.Text = state ? "正常租赁" : "租赁停止";
@@ -95,7 +95,7 @@ namespace TorvaLio
                                 btn_ZulingMode.ForeColor = state ? Color.White : SystemColors.ControlText;
                             }
                         }
-                        else if (tshow.Name == "lbl_BatteryCount")//单体电池个数
+                        else if (label.Name == "lbl_BatteryCount")//单体电池个数
                         {
                             // Both voltage classes read the same register name, so the label shows
                             // the same value whichever class is selected.
@@ -118,7 +118,7 @@ namespace TorvaLio
                         {
                             if (CurrentPLCValue.ContainsKey(varName))
                             {
-                                tshow.Text = CurrentPLCValue[varName].ToString();
+                                label.Text = CurrentPLCValue[varName].ToString();
                             }
                         }
                     }
@@ -275,18 +275,18 @@ namespace TorvaLio
                         // flags, and the indicator turns on if either one is set.
                         if (varName == "电池超温状态")
                         {
-                            bool isOk = false;
+                            bool isOverTemp = false;
                             if (CurrentPLCValue.ContainsKey("电池超温1"))
                             {
                                 // Flag registers may come back as "1" or as a boolean text, so
                                 // both forms count as set.
-                                isOk |= CurrentPLCValue["电池超温1"].ToString() == "1" || CurrentPLCValue["电池超温1"].ToString().ToLower() == "true";
+                                isOverTemp |= CurrentPLCValue["电池超温1"].ToString() == "1" || CurrentPLCValue["电池超温1"].ToString().ToLower() == "true";
                             }
                             if (CurrentPLCValue.ContainsKey("电池超温2"))
                             {
-                                isOk |= CurrentPLCValue["电池超温2"].ToString() == "1" || CurrentPLCValue["电池超温2"].ToString().ToLower() == "true";
+                                isOverTemp |= CurrentPLCValue["电池超温2"].ToString() == "1" || CurrentPLCValue["电池超温2"].ToString().ToLower() == "true";
                             }
-                            sshow.VarValue = isOk;
+                            sshow.VarValue = isOverTemp;
                         }
                         else
                         {
@@ -374,11 +374,11 @@ namespace TorvaLio
                 }
                 else if (ctr as Button != null)
                 {
-                    Button tmp = ctr as Button;
-                    if (tmp.Tag != null && tmp.Tag.ToString().Length > 0)
+                    Button btn = ctr as Button;
+                    if (btn.Tag != null && btn.Tag.ToString().Length > 0)
                     {
-                        string varName = tmp.Tag.ToString();
-                        if (tmp.Name == "btn_LiechiProtocal")
+                        string varName = btn.Tag.ToString();
+                        if (btn.Name == "btn_LiechiProtocal")
                         {
                             if (CurrentPLCValue.ContainsKey(varName))
                             {
@@ -397,7 +397,7 @@ namespace TorvaLio
                                 }
                             }
                         }
-                        else if (tmp.Name == "btn_LiechiProtocal2")
+                        else if (btn.Name == "btn_LiechiProtocal2")
                         {
                             if (CurrentPLCValue.ContainsKey(varName))
                             {
@@ -631,7 +631,7 @@ namespace TorvaLio
                 IniConfigHelper.WriteIniData("电压等级", "电压等级", cmb_Power.SelectedIndex.ToString(), SystemPath);
                 // Index 1 of the voltage combo means the high-voltage module. Every other index is
                 // treated as low voltage.
-                isHighVoltage = cmb_Power.SelectedIndex == 1 ? true : false;
+                isHighVoltage = cmb_Power.SelectedIndex == 1;
                 modbus.modrtu = new ModbusRtu();
                 // The serial frame is fixed here at 8 data bits, no parity and one stop bit. Only
                 // the baud rate comes from the loaded node.

@@ -45,12 +45,12 @@ namespace TorvaLio
                 // Each item is written only if its variable name is in CurrentPLCVariable. A
                 // missing name shows a message and moves on to the next item instead of stopping
                 // the batch.
-                ModbusRTUVariable ChagerProtectVoltage = CurrentPLCVariable["充电保护电压"];
+                ModbusRTUVariable ChargerProtectVoltage = CurrentPLCVariable["充电保护电压"];
 
                 // Convert.ToInt16 throws on text that is not an integer or lies outside
                 // -32768..32767. The exception leaves DownLoad, so no later item is written and
                 // the remaining marks stay hidden.
-                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(ChagerProtectVoltage.VarAddress), Convert.ToInt16(txt_set1.Text.Trim())))
+                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(ChargerProtectVoltage.VarAddress), Convert.ToInt16(txt_set1.Text.Trim())))
                 {
                     this.Invoke(new Action(() =>
                     {
@@ -71,15 +71,15 @@ namespace TorvaLio
             {
                 this.Invoke(new Action(() =>
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "充电保护电压变量名称不存在！" : "Not Exits", Program.myLang == 0 ? "批量下载" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "充电保护电压变量名称不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "批量下载" : "Tips").Show();
                 }));
             }
 
             //批量下载时充电恢复电压
             if (CurrentPLCVariable.ContainsKey("充电恢复电压"))
             {
-                ModbusRTUVariable ChagerProtectVoltage = CurrentPLCVariable["充电恢复电压"];
-                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(ChagerProtectVoltage.VarAddress), Convert.ToInt16(txt_set2.Text.Trim())))
+                ModbusRTUVariable ChargerRecoverVoltage = CurrentPLCVariable["充电恢复电压"];
+                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(ChargerRecoverVoltage.VarAddress), Convert.ToInt16(txt_set2.Text.Trim())))
                 {
                     this.Invoke(new Action(() =>
                     {
@@ -100,15 +100,15 @@ namespace TorvaLio
             {
                 this.Invoke(new Action(() =>
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "充电恢复电压变量名称不存在！" : "Not Exits", Program.myLang == 0 ? "批量下载" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "充电恢复电压变量名称不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "批量下载" : "Tips").Show();
                 }));
             }
 
             //批量下载时充电失效保护电压
             if (CurrentPLCVariable.ContainsKey("充电失效保护电压"))
             {
-                ModbusRTUVariable ChagerProtectVoltage = CurrentPLCVariable["充电失效保护电压"];
-                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(ChagerProtectVoltage.VarAddress), Convert.ToInt16(txt_set3.Text.Trim())))
+                ModbusRTUVariable ChargerFailVoltage = CurrentPLCVariable["充电失效保护电压"];
+                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(ChargerFailVoltage.VarAddress), Convert.ToInt16(txt_set3.Text.Trim())))
                 {
                     this.Invoke(new Action(() =>
                     {
@@ -129,16 +129,16 @@ namespace TorvaLio
             {
                 this.Invoke(new Action(() =>
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "充电失效保护电压变量名称不存在！" : "Not Exits", Program.myLang == 0 ? "批量下载" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "充电失效保护电压变量名称不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "批量下载" : "Tips").Show();
                 }));
             }
 
             //批量下载时充电电流保护值
             if (CurrentPLCVariable.ContainsKey("充电电流保护值"))
             {
-                ModbusRTUVariable ChagerProtectcurrent = CurrentPLCVariable["充电电流保护值"];
+                ModbusRTUVariable ChargerProtectCurrent = CurrentPLCVariable["充电电流保护值"];
 
-                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(ChagerProtectcurrent.VarAddress), Convert.ToInt16(txt_set4.Text.Trim())))
+                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(ChargerProtectCurrent.VarAddress), Convert.ToInt16(txt_set4.Text.Trim())))
                 {
                     this.Invoke(new Action(() =>
                     {
@@ -159,7 +159,7 @@ namespace TorvaLio
             {
                 this.Invoke(new Action(() =>
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "充电电流保护值变量名称不存在！" : "Not Exits", Program.myLang == 0 ? "批量下载" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "充电电流保护值变量名称不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "批量下载" : "Tips").Show();
                 }));
             }
 
@@ -188,15 +188,15 @@ namespace TorvaLio
             {
                 this.Invoke(new Action(() =>
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "放电保护电压变量名称不存在！" : "Not Exits", Program.myLang == 0 ? "批量下载" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "放电保护电压变量名称不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "批量下载" : "Tips").Show();
                 }));
             }
 
             //批量下载时放电恢复电压
             if (CurrentPLCVariable.ContainsKey("放电恢复电压"))
             {
-                ModbusRTUVariable DisChargerProtectVoltage = CurrentPLCVariable["放电恢复电压"];
-                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(DisChargerProtectVoltage.VarAddress), Convert.ToInt16(txt_set6.Text.Trim())))
+                ModbusRTUVariable DisChargerRecoverVoltage = CurrentPLCVariable["放电恢复电压"];
+                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(DisChargerRecoverVoltage.VarAddress), Convert.ToInt16(txt_set6.Text.Trim())))
                 {
                     this.Invoke(new Action(() =>
                     {
@@ -217,15 +217,15 @@ namespace TorvaLio
             {
                 this.Invoke(new Action(() =>
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "放电恢复电压变量名称不存在！" : "Not Exits", Program.myLang == 0 ? "批量下载" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "放电恢复电压变量名称不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "批量下载" : "Tips").Show();
                 }));
             }
 
             //批量下载时放电失效保护电压
             if (CurrentPLCVariable.ContainsKey("放电失效保护电压"))
             {
-                ModbusRTUVariable DisChargerProtectVoltage = CurrentPLCVariable["放电失效保护电压"];
-                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(DisChargerProtectVoltage.VarAddress), Convert.ToInt16(txt_set7.Text.Trim())))
+                ModbusRTUVariable DisChargerFailVoltage = CurrentPLCVariable["放电失效保护电压"];
+                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(DisChargerFailVoltage.VarAddress), Convert.ToInt16(txt_set7.Text.Trim())))
                 {
                     this.Invoke(new Action(() =>
                     {
@@ -246,7 +246,7 @@ namespace TorvaLio
             {
                 this.Invoke(new Action(() =>
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "放电失效保护电压变量名称不存在！" : "Not Exits", Program.myLang == 0 ? "批量下载" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "放电失效保护电压变量名称不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "批量下载" : "Tips").Show();
                 }));
             }
 
@@ -276,7 +276,7 @@ namespace TorvaLio
             {
                 this.Invoke(new Action(() =>
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "放电过流保护值变量名称不存在！" : "Not Exits", Program.myLang == 0 ? "批量下载" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "放电过流保护值变量名称不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "批量下载" : "Tips").Show();
                 }));
             }
 
@@ -305,7 +305,7 @@ namespace TorvaLio
             {
                 this.Invoke(new Action(() =>
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "放电峰值变量名称不存在！" : "Not Exits", Program.myLang == 0 ? "批量下载" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "放电峰值变量名称不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "批量下载" : "Tips").Show();
                 }));
             }
 
@@ -335,7 +335,7 @@ namespace TorvaLio
             {
                 this.Invoke(new Action(() =>
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "均衡启控电压变量名称不存在！" : "Not Exits", Program.myLang == 0 ? "批量下载" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "均衡启控电压变量名称不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "批量下载" : "Tips").Show();
                 }));
             }
 
@@ -365,7 +365,7 @@ namespace TorvaLio
             {
                 this.Invoke(new Action(() =>
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "电池容量设置变量名称不存在！" : "Not Exits", Program.myLang == 0 ? "批量下载" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "电池容量设置变量名称不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "批量下载" : "Tips").Show();
                 }));
             }
 
@@ -395,7 +395,7 @@ namespace TorvaLio
             {
                 this.Invoke(new Action(() =>
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "电池串数设置不存在！" : "Not Exits", Program.myLang == 0 ? "批量下载" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "电池串数设置不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "批量下载" : "Tips").Show();
                 }));
             }
 
@@ -490,15 +490,14 @@ namespace TorvaLio
             // text, so a 4-digit voltage shifts every later field.
             BTStr.Append("BT");
             BTStr.Append((cmb_Type.SelectedIndex + 1).ToString());
-            BTStr.Append(txt_Voltage.Text.ToString().PadLeft(3, '0'));
-            BTStr.Append(txt_Capcity.Text.ToString().PadLeft(3, '0'));
-            BTStr.Append(txt_CycleSet.Text.ToString());
-            BTStr.Append(txt_CompanySet.Text.ToString());
-            BTStr.Append(txt_Date.Text.ToString());
-            BTStr.Append(txt_BT.Text.ToString());
-            Boolean bSetBT = modbus.modrtu.SetBTCode(SlaveId, BTStr.ToString());
+            BTStr.Append(txt_Voltage.Text.PadLeft(3, '0'));
+            BTStr.Append(txt_Capcity.Text.PadLeft(3, '0'));
+            BTStr.Append(txt_CycleSet.Text);
+            BTStr.Append(txt_CompanySet.Text);
+            BTStr.Append(txt_Date.Text);
+            BTStr.Append(txt_BT.Text);
 
-            if (bSetBT)
+            if (modbus.modrtu.SetBTCode(SlaveId, BTStr.ToString()))
             {
                 this.Invoke(new Action(() =>
                 {
@@ -534,7 +533,7 @@ namespace TorvaLio
             {
                 // After all items are written, 1 is written to register 0xE1 on the UI thread. Its
                 // result is not checked.
-                modbus.modrtu.PreSetSingleReg(SlaveId, 0xe1, Convert.ToInt16(1));
+                modbus.modrtu.PreSetSingleReg(SlaveId, 0xe1, 1);
             }));
             DownProcess = Down_progress.Maximum;
             //数据回读
@@ -737,7 +736,7 @@ namespace TorvaLio
                 // each non-ASCII character becomes '?' and the byte count stays 16.
                 if (txt_Key1.Text.Trim().Length != 16)
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "秘钥格式不正确，必须为16为有效字符！" : "Keys is not correct", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "秘钥格式不正确，必须为16为有效字符！" : "Keys is not correct", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
                     return;
                 }
 
@@ -745,7 +744,7 @@ namespace TorvaLio
                 // against the board. If it fails, the lease days are not written.
                 if (!modbus.modrtu.SetZulingKeys(Encoding.ASCII.GetBytes(txt_Key1.Text.Trim()), Encoding.ASCII.GetBytes(txt_Key1.Text.Trim())))
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "原秘钥不正确" : "Key are not correct", Program.myLang == 0 ? "秘钥修改" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "原秘钥不正确" : "Key are not correct", Program.myLang == Language.Chinese ? "秘钥修改" : "Tips").Show();
                     return;
                 }
                
@@ -766,7 +765,7 @@ namespace TorvaLio
                     }
                     else
                     {
-                        new FrmMsgWithoutAck(Program.myLang == 0 ? "电池使用循环次数不存在！" : "Not Exits", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                        new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "电池使用循环次数不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
                         return;
                     }
 
@@ -776,7 +775,7 @@ namespace TorvaLio
                     }
                     else
                     {
-                        new FrmMsgWithoutAck(Program.myLang == 0 ? "租赁状态不存在！" : "Not Exits", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                        new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "租赁状态不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
                         return;
                     }
 
@@ -786,7 +785,7 @@ namespace TorvaLio
                     }
                     else
                     {
-                        new FrmMsgWithoutAck(Program.myLang == 0 ? "租赁剩余天数不存在！" : "Not Exits", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                        new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "租赁剩余天数不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
                         return;
                     }
 
@@ -795,21 +794,21 @@ namespace TorvaLio
                     // days, status and key.
                     if (modbus.modrtu.SetZulingDays(intSetValue, useCount, residueDay, status,Encoding.ASCII.GetBytes(txt_Key1.Text.Trim())))
                     {
-                        new FrmMsgWithoutAck(Program.myLang == 0 ? "租赁天数设置成功！" : "Lease Set Success", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                        new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "租赁天数设置成功！" : "Lease Set Success", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
                     }
                     else
                     {
-                        new FrmMsgWithoutAck(Program.myLang == 0 ? "租赁天数设置失败！" : "Lease Set Failed", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                        new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "租赁天数设置失败！" : "Lease Set Failed", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
                     }
                 }
                 else
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "租赁天数必须为正整数！" : "Set Value must be Int", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "租赁天数必须为正整数！" : "Set Value must be Int", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
                 }
             }
             else
             {
-                new FrmMsgWithoutAck(Program.myLang == 0 ? "设备未连接！" : "Device is not Connected！", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "设备未连接！" : "Device is not Connected！", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
             }
         }
 
@@ -824,7 +823,7 @@ namespace TorvaLio
             {
                 if (txt_Key1.Text.Trim().Length != 16)
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "秘钥格式不正确，必须为16为有效字符！" : "Keys is not correct", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "秘钥格式不正确，必须为16为有效字符！" : "Keys is not correct", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
                     return;
                 }
 
@@ -842,7 +841,7 @@ namespace TorvaLio
                 }
                 else
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "电池使用循环次数不存在！" : "Not Exits", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "电池使用循环次数不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
                     return;
                 }
 
@@ -852,7 +851,7 @@ namespace TorvaLio
                 }
                 else
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "租赁状态不存在！" : "Not Exits", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "租赁状态不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
                     return;
                 }
 
@@ -862,22 +861,22 @@ namespace TorvaLio
                 }
                 else
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "租赁剩余天数不存在！" : "Not Exits", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "租赁剩余天数不存在！" : "Not Exits", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
                     return;
                 }
 
                 if (modbus.modrtu.SetZulingDays(intSetValue, useCount, residueDay,status, Encoding.ASCII.GetBytes(txt_Key1.Text.Trim())))
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "剩余天数清零成功！" : "Clear Success", Program.myLang == 0 ? "剩余天数清零" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "剩余天数清零成功！" : "Clear Success", Program.myLang == Language.Chinese ? "剩余天数清零" : "Tips").Show();
                 }
                 else
                 {
-                    new FrmMsgWithoutAck(Program.myLang == 0 ? "剩余天数清零失败！" : "Clear Failed", Program.myLang == 0 ? "剩余天数清零" : "Tips").Show();
+                    new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "剩余天数清零失败！" : "Clear Failed", Program.myLang == Language.Chinese ? "剩余天数清零" : "Tips").Show();
                 }
             }
             else
             {
-                new FrmMsgWithoutAck(Program.myLang == 0 ? "设备未连接！" : "Device is not Connected！", Program.myLang == 0 ? "租赁设置" : "Tips").Show();
+                new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "设备未连接！" : "Device is not Connected！", Program.myLang == Language.Chinese ? "租赁设置" : "Tips").Show();
             }
         }
 

@@ -143,7 +143,7 @@ namespace TorvaLio
             {
                 new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "请先断开连接" : "Please DisConn First", Program.myLang == Language.Chinese ? "提示" : "Tips").Show();
                 cmb_Language.SelectedIndexChanged -= cmb_Language_SelectedIndexChanged;
-                cmb_Language.SelectedIndex = (int)Program.myLang == 0 ? 0 : 1;
+                cmb_Language.SelectedIndex = Program.myLang == Language.Chinese ? 0 : 1;
                 cmb_Language.SelectedIndexChanged += cmb_Language_SelectedIndexChanged;
                 return;
             }
@@ -437,7 +437,7 @@ namespace TorvaLio
                 // The value is sent in tenths: 12.5 becomes 125. The value goes through a string
                 // for Convert.ToInt16, so a result with a fractional part such as 12.34 × 10 =
                 // 123.4 throws a FormatException, and anything above 3276.7 overflows Int16.
-                if (modbus.modrtu.PreSetSingleReg(SlaveId, 223, Convert.ToInt16((Convert.ToSingle(current) * 10).ToString())))
+                if (modbus.modrtu.PreSetSingleReg(SlaveId, 223, Convert.ToInt16((current * 10).ToString())))
                 {
                     new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "电流校准成功" : "Modify Current Success", Program.myLang == Language.Chinese ? "电流校验" : "Modify Current").Show();
                     Thread.Sleep(500);
@@ -450,7 +450,7 @@ namespace TorvaLio
                 else
                 {
                     // A failed first write is retried once with the same value.
-                    if (modbus.modrtu.PreSetSingleReg(SlaveId, 223, Convert.ToInt16((Convert.ToSingle(current) * 10).ToString())))
+                    if (modbus.modrtu.PreSetSingleReg(SlaveId, 223, Convert.ToInt16((current * 10).ToString())))
                     {
                         new FrmMsgWithoutAck(Program.myLang == Language.Chinese ? "电流校准成功" : "Modify Current Success", Program.myLang == Language.Chinese ? "电流校验" : "Modify Current").Show();
                         Thread.Sleep(500);
@@ -489,10 +489,10 @@ namespace TorvaLio
                             // else becomes 1), not to SlaveId. It is sent only after the user
                             // acknowledges the success box and is retried once after 500 ms. The
                             // second attempt's result is ignored.
-                            if (!modbus.modrtu.PreSetSingleReg(SlaveId == 1 ? 2 : 1, 225, Convert.ToInt16(1)))
+                            if (!modbus.modrtu.PreSetSingleReg(SlaveId == 1 ? 2 : 1, 225, 1))
                             {
                                 Thread.Sleep(500);
-                                modbus.modrtu.PreSetSingleReg(SlaveId == 1 ? 2 : 1, 225, Convert.ToInt16(1));//重启生效
+                                modbus.modrtu.PreSetSingleReg(SlaveId == 1 ? 2 : 1, 225, 1);//重启生效
                             }
                         }
                     }
@@ -519,10 +519,10 @@ namespace TorvaLio
                         var result2 = new FrmMsgWithAck(Program.myLang == Language.Chinese ? "协议修改成功" : "Modify Protocol Success", Program.myLang == Language.Chinese ? "协议切换" : "Tips").ShowDialog();
                         if (result2 == DialogResult.OK)//重启生效
                         {
-                            if (!modbus.modrtu.PreSetSingleReg(SlaveId == 1 ? 2 : 1, 225, Convert.ToInt16(1)))
+                            if (!modbus.modrtu.PreSetSingleReg(SlaveId == 1 ? 2 : 1, 225, 1))
                             {
                                 Thread.Sleep(500);
-                                modbus.modrtu.PreSetSingleReg(SlaveId == 1 ? 2 : 1, 225, Convert.ToInt16(1));//重启生效
+                                modbus.modrtu.PreSetSingleReg(SlaveId == 1 ? 2 : 1, 225, 1);//重启生效
                             }
                         }
                     }
@@ -564,14 +564,14 @@ namespace TorvaLio
             // socPanel. Controls nested deeper are not reached.
             foreach(TabPage item in tabControl1.Controls.OfType<TabPage>())
             {
-                foreach(BMSBatteryUserControl.TextSetShow panel in item.Controls.OfType<BMSBatteryUserControl.TextSetShow>())
+                foreach(BMSBatteryUserControl.TextSetShow textSetShow in item.Controls.OfType<BMSBatteryUserControl.TextSetShow>())
                 {
-                    panel.Clone();
+                    textSetShow.Clone();
                 }
             }
-            foreach (BMSBatteryUserControl.TextSetShow panel in socPanel.Controls.OfType<BMSBatteryUserControl.TextSetShow>())
+            foreach (BMSBatteryUserControl.TextSetShow textSetShow in socPanel.Controls.OfType<BMSBatteryUserControl.TextSetShow>())
             {
-                panel.Clone();
+                textSetShow.Clone();
             }
         }
         #endregion

@@ -41,42 +41,42 @@ namespace TorvaLio
                         Thread.Sleep(50);
                         continue;//固件更新中
                     }
-                    int sumDisconnnect = 0;
+                    int sumDisconnect = 0;
                     switch (SelectPage)
                     {
                         case PageName.tp_数据监控:
                             if (GetGroupValue(modbus.ModbusRTUGroupList[0], modbus))
                             {
                                 ConnectState = true;
-                                sumDisconnnect = 0;
+                                sumDisconnect = 0;
                             }
                             else
                             {
                                 ConnectState = false;
-                                sumDisconnnect += 1;
+                                sumDisconnect += 1;
                             }
                             // ConnectState ends up reflecting only the last group read in this
-                            // pass. A success after a failure resets sumDisconnnect to 0, so an
+                            // pass. A success after a failure resets sumDisconnect to 0, so an
                             // earlier failure is forgotten.
                             if (GetGroupValue(modbus.ModbusRTUGroupList[1], modbus))
                             {
                                 ConnectState = true;
-                                sumDisconnnect = 0;
+                                sumDisconnect = 0;
                             }
                             else
                             {
                                 ConnectState = false;
-                                sumDisconnnect += 1;
+                                sumDisconnect += 1;
                             }
                             if (GetGroupValue(modbus.ModbusRTUGroupList[2], modbus))
                             {
                                 ConnectState = true;
-                                sumDisconnnect = 0;
+                                sumDisconnect = 0;
                             }
                             else
                             {
                                 ConnectState = false;
-                                sumDisconnnect += 1;
+                                sumDisconnect += 1;
                             }
                             // Groups 3 and 4 are polled only for high-voltage packs.
                             // ModbusRTUGroupList must then hold at least five groups, or the
@@ -86,22 +86,22 @@ namespace TorvaLio
                                 if (GetGroupValue(modbus.ModbusRTUGroupList[3], modbus))
                                 {
                                     ConnectState = true;
-                                    sumDisconnnect = 0;
+                                    sumDisconnect = 0;
                                 }
                                 else
                                 {
                                     ConnectState = false;
-                                    sumDisconnnect += 1;
+                                    sumDisconnect += 1;
                                 }
                                 if (GetGroupValue(modbus.ModbusRTUGroupList[4], modbus))
                                 {
                                     ConnectState = true;
-                                    sumDisconnnect = 0;
+                                    sumDisconnect = 0;
                                 }
                                 else
                                 {
                                     ConnectState = false;
-                                    sumDisconnnect += 1;
+                                    sumDisconnect += 1;
                                 }
                             }
                             // The device code is read on this page only, and at most four times in
@@ -125,12 +125,12 @@ namespace TorvaLio
                             if (GetGroupValue(modbus.ModbusRTUGroupList[1], modbus))
                             {
                                 ConnectState = true;
-                                sumDisconnnect = 0;
+                                sumDisconnect = 0;
                             }
                             else
                             {
                                 ConnectState = false;
-                                sumDisconnnect += 1;
+                                sumDisconnect += 1;
                             }
                             Thread.Sleep(10);
                             break;
@@ -138,22 +138,22 @@ namespace TorvaLio
                             if (GetGroupValue(modbus.ModbusRTUGroupList[1], modbus))
                             {
                                 ConnectState = true;
-                                sumDisconnnect = 0;
+                                sumDisconnect = 0;
                             }
                             else
                             {
                                 ConnectState = false;
-                                sumDisconnnect += 1;
+                                sumDisconnect += 1;
                             }
                             if (GetGroupValue(modbus.ModbusRTUGroupList[2], modbus))
                             {
                                 ConnectState = true;
-                                sumDisconnnect = 0;
+                                sumDisconnect = 0;
                             }
                             else
                             {
                                 ConnectState = false;
-                                sumDisconnnect += 1;
+                                sumDisconnect += 1;
                             }
                             Thread.Sleep(10);
                             break;
@@ -161,12 +161,12 @@ namespace TorvaLio
                             if (GetGroupValue(modbus.ModbusRTUGroupList[2], modbus))
                             {
                                 ConnectState = true;
-                                sumDisconnnect = 0;
+                                sumDisconnect = 0;
                             }
                             else
                             {
                                 ConnectState = false;
-                                sumDisconnnect += 1;
+                                sumDisconnect += 1;
                             }
                             Thread.Sleep(10);
                             break;
@@ -177,12 +177,12 @@ namespace TorvaLio
                             if (GetGroupValue(modbus.ModbusRTUGroupList[1], modbus))
                             {
                                 ConnectState = true;
-                                sumDisconnnect = 0;
+                                sumDisconnect = 0;
                             }
                             else
                             {
                                 ConnectState = false;
-                                sumDisconnnect += 1;
+                                sumDisconnect += 1;
                             }
                             Thread.Sleep(10);
                             break;
@@ -190,12 +190,12 @@ namespace TorvaLio
                             if (GetGroupValue(modbus.ModbusRTUGroupList[2], modbus))
                             {
                                 ConnectState = true;
-                                sumDisconnnect = 0;
+                                sumDisconnect = 0;
                             }
                             else
                             {
                                 ConnectState = false;
-                                sumDisconnnect += 1;
+                                sumDisconnect += 1;
                             }
                             Thread.Sleep(10);
                             break;
@@ -204,32 +204,32 @@ namespace TorvaLio
                             // only group 2 decides it.
                             if (GetGroupValue(modbus.ModbusRTUGroupList[1], modbus))
                             {
-                                sumDisconnnect = 0;
+                                sumDisconnect = 0;
                             }
                             else
                             {
-                                sumDisconnnect += 1;
+                                sumDisconnect += 1;
                             }
                             if (GetGroupValue(modbus.ModbusRTUGroupList[2], modbus))
                             {
                                 ConnectState = true;
-                                sumDisconnnect = 0;
+                                sumDisconnect = 0;
                             }
                             else
                             {
                                 ConnectState = false;
-                                sumDisconnnect += 1;
+                                sumDisconnect += 1;
                             }
                             Thread.Sleep(10);
                             break;
                     }
 
-                    // sumDisconnnect is declared inside the loop body, so it restarts at 0 every
+                    // sumDisconnect is declared inside the loop body, so it restarts at 0 every
                     // pass; any single failed group read in this pass is enough to reach this
                     // check.
-                    if (sumDisconnnect >= 1)
+                    if (sumDisconnect >= 1)
                     {
-                        sumDisconnnect = 0;
+                        sumDisconnect = 0;
                         // A failed read while the port is still listed by the system is treated as
                         // a transient error: the pass skips alarm checking and polls again after
                         // 10 ms. Only when the port has vanished is the link marked as lost.
@@ -402,10 +402,10 @@ namespace TorvaLio
                         switch (gp.StoreArea)
                         {
                             case ModbusStoreArea.离散输入:
-                                ret = modrtu.modrtu.ReadInputStatus((int)SlaveId, gp.Start, gp.Length);
+                                ret = modrtu.modrtu.ReadInputStatus(SlaveId, gp.Start, gp.Length);
                                 break;
                             case ModbusStoreArea.线圈:
-                                ret = modrtu.modrtu.ReadOutputStatus((int)SlaveId, gp.Start, gp.Length);
+                                ret = modrtu.modrtu.ReadOutputStatus(SlaveId, gp.Start, gp.Length);
                                 break;
                             default:
                                 break;
@@ -452,10 +452,10 @@ namespace TorvaLio
                     switch (gp.StoreArea)
                     {
                         case ModbusStoreArea.输入寄存器:
-                            ret = modrtu.modrtu.ReadInputReg((int)SlaveId, gp.Start, gp.Length);
+                            ret = modrtu.modrtu.ReadInputReg(SlaveId, gp.Start, gp.Length);
                             break;
                         case ModbusStoreArea.保持寄存器:
-                            ret = modrtu.modrtu.ReadKeepReg((int)SlaveId, gp.Start, gp.Length);
+                            ret = modrtu.modrtu.ReadKeepReg(SlaveId, gp.Start, gp.Length);
                             break;
                         default:
                             break;
@@ -465,8 +465,8 @@ namespace TorvaLio
                     {
                         for (int n = 0; n < gp.varList.Count; n++)
                         {
-                            ModbusRTUVariable mount = gp.varList[n];
-                            switch (mount.VarType)
+                            ModbusRTUVariable variable = gp.varList[n];
+                            switch (variable.VarType)
                             {
                                 case DataType.BOOL:
                                     // BOOL variables in register groups are addressed as
@@ -478,45 +478,45 @@ namespace TorvaLio
                                     // 105 in a group starting at 100 gives byte offset 10.
                                     int index = (int.Parse(intArr[0]) - gp.Start) * 2;
                                     int bitIndex = int.Parse(intArr[1]);
-                                    mount.Value = GetbitValueWord(GetByteArray(ret, index, 2), bitIndex) == "1";
+                                    variable.Value = GetbitValueWord(GetByteArray(ret, index, 2), bitIndex) == "1";
                                     break;
                                 case DataType.USHORT:
                                     // The Get*ByteArray helpers return null when the reply is too
                                     // short, and BitConverter then throws; the variable's address
                                     // must lie inside the group's range.
-                                    mount.Value = BitConverter.ToUInt16(Get16ByteArray(ret, (int.Parse(mount.VarAddress) - gp.Start) * 2, modrtu.DataFormat), 0);
+                                    variable.Value = BitConverter.ToUInt16(Get16ByteArray(ret, (int.Parse(variable.VarAddress) - gp.Start) * 2, modrtu.DataFormat), 0);
                                     break;
                                 case DataType.SHORT:
-                                    mount.Value = BitConverter.ToInt16(Get16ByteArray(ret, (int.Parse(mount.VarAddress) - gp.Start) * 2, modrtu.DataFormat), 0);
+                                    variable.Value = BitConverter.ToInt16(Get16ByteArray(ret, (int.Parse(variable.VarAddress) - gp.Start) * 2, modrtu.DataFormat), 0);
                                     break;
                                 case DataType.UINT:
-                                    mount.Value = BitConverter.ToUInt32(Get32ByteArray(ret, (int.Parse(mount.VarAddress) - gp.Start) * 2, modrtu.DataFormat), 0);
+                                    variable.Value = BitConverter.ToUInt32(Get32ByteArray(ret, (int.Parse(variable.VarAddress) - gp.Start) * 2, modrtu.DataFormat), 0);
                                     break;
                                 case DataType.INT:
-                                    mount.Value = BitConverter.ToInt32(Get32ByteArray(ret, (int.Parse(mount.VarAddress) - gp.Start) * 2, modrtu.DataFormat), 0);
+                                    variable.Value = BitConverter.ToInt32(Get32ByteArray(ret, (int.Parse(variable.VarAddress) - gp.Start) * 2, modrtu.DataFormat), 0);
                                     break;
                                 case DataType.FLOAT:
-                                    mount.Value = BitConverter.ToSingle(Get32ByteArray(ret, (int.Parse(mount.VarAddress) - gp.Start) * 2, modrtu.DataFormat), 0);
+                                    variable.Value = BitConverter.ToSingle(Get32ByteArray(ret, (int.Parse(variable.VarAddress) - gp.Start) * 2, modrtu.DataFormat), 0);
                                     break;
                                 case DataType.DOUBLE:
-                                    mount.Value = BitConverter.ToDouble(Get64ByteArray(ret, (int.Parse(mount.VarAddress) - gp.Start) * 2, modrtu.DataFormat), 0);
+                                    variable.Value = BitConverter.ToDouble(Get64ByteArray(ret, (int.Parse(variable.VarAddress) - gp.Start) * 2, modrtu.DataFormat), 0);
                                     break;
                             }
                             // Scale and offset are applied after decoding. Any value that is not
                             // "1" and "0" turns the value into a float, including BOOL values,
                             // which Convert.ToSingle maps to 1 or 0.
-                            mount.Value = MigrationHandle(mount.Value, mount.Scale, mount.Offset);
+                            variable.Value = MigrationHandle(variable.Value, variable.Scale, variable.Offset);
 
                             //将电池数量实时显示在界面上
                             if (isHighVoltage)
                             {
-                                if (mount.Name == "电池数量")
+                                if (variable.Name == "电池数量")
                                 {
                                     ushort number;
                                     // Parsing the text form means a count that was scaled to a
                                     // non-integer float, or that lies outside 0 to 65535, is
                                     // ignored and the shown count is left unchanged.
-                                    if (ushort.TryParse(mount.Value.ToString(), out number))
+                                    if (ushort.TryParse(variable.Value.ToString(), out number))
                                     {
                                         if (number != CurrentBatteryCount)
                                         {
@@ -539,10 +539,10 @@ namespace TorvaLio
                             }
                             else//若为低压，则在主界面中实时显示设备参数上电池数量
                             {
-                                if (mount.Name == "电池数量")
+                                if (variable.Name == "电池数量")
                                 {
                                     ushort number;
-                                    if (ushort.TryParse(mount.Value.ToString(), out number))
+                                    if (ushort.TryParse(variable.Value.ToString(), out number))
                                     {
                                         if (number != CurrentBatteryCount)
                                         {
@@ -559,13 +559,13 @@ namespace TorvaLio
 
                                 }
                             }
-                            if (CurrentPLCValue.ContainsKey(mount.Name))
+                            if (CurrentPLCValue.ContainsKey(variable.Name))
                             {
-                                CurrentPLCValue[mount.Name] = mount.Value;
+                                CurrentPLCValue[variable.Name] = variable.Value;
                             }
                             else
                             {
-                                CurrentPLCValue.Add(mount.Name, mount.Value);
+                                CurrentPLCValue.Add(variable.Name, variable.Value);
                             }
                         }
                     }
@@ -859,7 +859,7 @@ namespace TorvaLio
             return "-1";
         }
 
-        private string GetbitValueWordRevese(byte[] input, int index)
+        private string GetbitValueWordReverse(byte[] input, int index)
         {
             //大端放置
             if (input.Length == 2 && index >= 0 && index < 16)

@@ -3,7 +3,7 @@
 // (both read the same register table), 06 and 0x10; anything else gets exception 01.
 // State: ushort[65536] registers loaded from a text file ("address value" per line, decimal, '#'
 // comments), plus password, lease key, version text and the stored Bluetooth code/text.
-// Command registers (DESIGN section 3):
+// Command registers:
 //   0x10 0x1000 x3  password check (6 digit values, two per register, first byte high)
 //   0x10 0x1003 x6  new password, one digit per register
 //   0x10 0x1010 x6  Bluetooth code (12 ASCII)     0x10 0x1020 x1..16  Bluetooth text (<= 32 ASCII)
