@@ -342,9 +342,9 @@ namespace TorvaLio
             //批量下载时电池容量设置
             if (CurrentPLCVariable.ContainsKey("电池容量设置"))
             {
-                ModbusRTUVariable batteryCapcity = CurrentPLCVariable["电池容量设置"];
+                ModbusRTUVariable batteryCapacity = CurrentPLCVariable["电池容量设置"];
 
-                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(batteryCapcity.VarAddress), Convert.ToInt16(txt_set11.Text.Trim())))
+                if (modbus.modrtu.PreSetSingleReg(SlaveId, Convert.ToInt32(batteryCapacity.VarAddress), Convert.ToInt16(txt_set11.Text.Trim())))
                 {
                     this.Invoke(new Action(() =>
                     {

@@ -524,7 +524,7 @@ namespace TorvaLio
                                             // thread has added the battery entries.
                                             // CurrentBatteryCount is updated on the UI thread, so
                                             // the comparison above may briefly see the old count.
-                                            lock (hybirdLock)
+                                            lock (hybridLock)
                                             {
                                                 Invoke((Action)(() =>
                                                 {
@@ -546,7 +546,7 @@ namespace TorvaLio
                                     {
                                         if (number != CurrentBatteryCount)
                                         {
-                                            lock (hybirdLock)
+                                            lock (hybridLock)
                                             {
                                                 Invoke((Action)(() =>
                                                 {

@@ -41,7 +41,7 @@ namespace TorvaLio
         private List<string> AlarmInfoList = new List<string>();
         private List<int> MaxVoltageIndex = new List<int>();
         private List<int> MinVoltageIndex = new List<int>();
-        private object hybirdLock = new object();
+        private object hybridLock = new object();
         private int CurrentBatteryCount;
         private Stopwatch sw = new Stopwatch();
         private bool PwdHasVerified;
