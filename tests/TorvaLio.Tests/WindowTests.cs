@@ -295,8 +295,9 @@ namespace TorvaLio.Tests
                 var w = new Window();
                 w.Connect(board);
                 var link = w.Modbus.modrtu;
-                Ui.Post(() => w.Form.Close());
+                var closing = Ui.Post(() => w.Form.Close());
                 Assert.Equal("是否确定要退出系统？", Ui.Answer(false));
+                Ui.End(closing);
                 Assert.True(Ui.Run(() => w.Form.Visible));
 
                 Ui.Post(() => w.Form.Close());
